@@ -1,0 +1,80 @@
+using System.Windows;
+using System.Windows.Input;
+using Jalrovik.CSharp.Common.Helpers;
+
+namespace Jalrovik.CSharp.Common.ViewModels
+{	
+    public class WifiDirectInformationViewModel : ObservableObject, IPageViewModel 
+    {
+        WifiSetupToolMainWindowViewModel mainVM { get; set; }
+        public WifiDirectInformationViewModel(WifiSetupToolMainWindowViewModel mainVM)
+        {
+            this.mainVM = mainVM;
+        }
+
+        #region IPageViewModel interface implementations
+
+        public string Name
+        {
+            get
+            {
+                return "Wifi Configuration Dialog";
+            }
+        }
+
+        public void Reinitialize()
+        {
+        }
+        #endregion
+
+        #region Commands
+        ICommand nextPageCommand;
+        public ICommand NextPageCommand
+        {
+            get
+            {
+                return nextPageCommand ??
+                    (nextPageCommand = new RelayCommand(p => NextPage()));
+            }
+        }
+
+        ICommand prevPageCommand;
+        public ICommand PrevPageCommand
+        {
+            get
+            {
+                return prevPageCommand ??
+                    (prevPageCommand = new RelayCommand(p => PrevPage()));
+            }
+        }
+
+        public ICommand CancelCommand
+        {
+            get
+            {
+                return new RelayCommand(
+                    o =>
+                    {
+                        Window wnd = (Window)o;
+                        wnd.Close();
+                    },
+                    o => true
+                    );
+            }
+        }
+        #endregion
+
+        #region "METHODS"
+        public void NextPage()
+        {
+            mainVM.ChangeViewModel(new ManualConfigSelectionViewModel(mainVM, false));
+        }
+
+        public void PrevPage()
+        {
+            mainVM.GoBack();
+        }
+        #endregion
+
+    }
+}
