@@ -170,7 +170,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
                     msg += "*";
                 }
                 msg += Environment.NewLine;
-                msg += "\t" + Resources.IPv6_SNMP_ENCRYPTION;
+                msg += "\t" + Resources.IPv6_SNMP_AUTHENTICATION;
                 if(mainVM.WifiWindow.Parameters.AuthenticationEnabled == true)
                 {
                     msg+=mainVM.WifiWindow.Parameters.AuthenticationMethod;

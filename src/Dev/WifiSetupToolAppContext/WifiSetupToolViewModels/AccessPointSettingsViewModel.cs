@@ -504,7 +504,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
         {
             Log.Info(String.Format("Selected AP: [SSID: {0}] [BSSID: {1}] [Security: {2}]", selectedAccessPoint.SSID, selectedAccessPoint.BSSID, selectedAccessPoint.Security.ToString()));
 
-            DeviceController.LoginResult result = DeviceController.LoginResult.Failed;
+            DeviceController.LoginResult result = DeviceController.LoginResult.FAILED;
             USERTOKEN_ENTRY userToken = deviceController.LoginViaUserInput(targetDevice.IP, mainVM.Username, mainVM.Password, mainVM.AuthMode, out result);
             mainVM.UserToken = userToken;
             if (userToken != null)

@@ -298,7 +298,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
 
             if (refresh)
             {
-                DeviceController.LoginResult result = DeviceController.LoginResult.Failed;
+                DeviceController.LoginResult result = DeviceController.LoginResult.FAILED;
                 USERTOKEN_ENTRY userToken = deviceController.LoginViaUserInput(targetDevice.IP, mainVM.Username, mainVM.Password, mainVM.AuthMode, out result);
                 Log.Error("StartWirelessNetworkDiscovery() - Login error: " + result.ToString());
                 mainVM.UserToken = userToken;

@@ -258,6 +258,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             discoverer = new Discoverer(mainVM.Parameters);
             discoverer.AgentFound += new EventHandler<FoundEventArgs>(OnAgentFound);
             discoverer.DiscoverComplete += new Discoverer.ChangedEventHandler(OnDiscoverComplete);
+            discoverer.Start();
         }
 
         #endregion "METHODS"
