@@ -10,7 +10,6 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using System.Threading;
-using System.Web;
 
 namespace PrinterStandIn
 {
@@ -102,7 +101,7 @@ namespace PrinterStandIn
                         read += Math.Max(1, stream.Read(content, read, length - read));
 
                     string path = requestLine.Length > 1 ? requestLine[1].Trim('/') : string.Empty;
-                    NameValueCollection form = HttpUtility.ParseQueryString(Encoding.UTF8.GetString(content));
+                    NameValueCollection form = ParseForm(Encoding.UTF8.GetString(content));
                     Console.WriteLine("{0} {1} {2}", client.Client.RemoteEndPoint, requestLine[0], path);
 
                     string body = string.Empty;
@@ -118,6 +117,18 @@ namespace PrinterStandIn
                     stream.Write(data, 0, data.Length);
                 }
             }
+        }
+
+        // Not System.Web's HttpUtility: under Mono it puts its own configuration in place of the process's App.config.
+        private static NameValueCollection ParseForm(string body)
+        {
+            NameValueCollection form = new NameValueCollection();
+            foreach (string pair in body.Split(new[] { '&' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                string[] parts = pair.Split(new[] { '=' }, 2);
+                form[Uri.UnescapeDataString(parts[0].Replace('+', ' '))] = parts.Length > 1 ? Uri.UnescapeDataString(parts[1].Replace('+', ' ')) : string.Empty;
+            }
+            return form;
         }
 
         private static string ReadLine(Stream stream)

@@ -99,5 +99,12 @@ namespace WifiSetupTool.Tests
             Assert.Equal(DeviceController.LoginResult.FAILED, result);
             Assert.Empty(FetchNetworks(new USERTOKEN_ENTRY("token"), "127.0.0.2"));
         }
+
+        [Fact]
+        public void ThisPCsConnection_IsNullWithoutTheNativeWifiApi()
+        {
+            // Easy setup then starts from a blank access point instead of failing.
+            Assert.Null(new DeviceWifiSettingsService(false).CurrentAccessPoint);
+        }
     }
 }
