@@ -135,10 +135,8 @@ namespace WifiSetupTool.Services
                 }
                 return null;
             }
-            catch (Exception e)
+            catch (Exception e) when (e is DllNotFoundException || e is EntryPointNotFoundException)
             {
-                if (!(e is DllNotFoundException || e is EntryPointNotFoundException))
-                    throw;
                 Log.Info("ReadCurrentAccessPoint() - no Native Wifi API: " + e.Message);
                 return null;
             }

@@ -244,10 +244,8 @@ namespace Jalrovik.CSharp.Common.Services
                 {
                     Handle(length, (IPEndPoint)from);
                 }
-                catch (Exception e)
+                catch (Exception e) when (e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is System.Security.Cryptography.CryptographicException)
                 {
-                    if (!(e is FormatException || e is ArgumentException || e is IndexOutOfRangeException || e is System.Security.Cryptography.CryptographicException))
-                        throw;
                     Log.Error("Receive() - bad message from " + from + ": " + e.Message);
                 }
             }
@@ -341,12 +339,13 @@ namespace Jalrovik.CSharp.Common.Services
             {
                 Ber.Tlv pdu = parts[2];
                 List<Ber.Tlv> fields = Ber.Children(buffer, pdu);
+                int id = (int)Ber.ToInt(buffer, fields[0]);
                 Query query;
-                if (pdu.Tag != Ber.Response || !pending.TryGetValue((int)Ber.ToInt(buffer, fields[0]), out query))
+                if (pdu.Tag != Ber.Response || !pending.TryGetValue(id, out query))
                     return;
 
                 if (!query.Broadcast)
-                    pending.Remove((int)Ber.ToInt(buffer, fields[0]));
+                    pending.Remove(id);
                 if (Ber.ToInt(buffer, fields[1]) == 0)
                     Report(buffer, fields[3], from);
             }
