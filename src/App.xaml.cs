@@ -21,7 +21,7 @@ namespace Jalrovik.CSharp.Common
         protected override void OnExit(ExitEventArgs e)
         {
             base.OnExit(e);
-            // The login and connect pages leave worker threads in Dispatcher.Run(): end them with the process.
+            // Worker threads still talking to a printer (discovery, login, connection) end with the process.
             Environment.Exit(e.ApplicationExitCode);
         }
     }

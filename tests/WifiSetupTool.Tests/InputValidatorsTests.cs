@@ -17,6 +17,7 @@ namespace WifiSetupTool.Tests
             Assert.False(validators.WEPValidator("ab!d"));
             Assert.False(validators.WEPValidator("ghijklmnop"));
             Assert.False(validators.WEPValidator("0123456789abcdef0123456789a"));
+            Assert.False(validators.WEPValidator("caf\u00e9!"));
         }
 
         [Fact]
@@ -30,6 +31,7 @@ namespace WifiSetupTool.Tests
             Assert.False(validators.PresharedKeyValidator("secret!"));
             Assert.False(validators.PresharedKeyValidator(new string('x', 64)));
             Assert.False(validators.PresharedKeyValidator(new string('a', 65)));
+            Assert.False(validators.PresharedKeyValidator("secret-caf\u00e9"));
         }
     }
 }

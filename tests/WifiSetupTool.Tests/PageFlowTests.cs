@@ -90,7 +90,7 @@ namespace WifiSetupTool.Tests
         }
 
         [Fact]
-        public void CustomLocalDiscovery_WithIPv4AndIPv6_AsksForAll()
+        public void CustomLocalDiscovery_NeedsIPv4OrIPv6_AndWithBothAsksForAll()
         {
             MainDiscoveryWindowViewModel discovery = new MainDiscoveryWindowViewModel(mainVM);
             Assert.IsType<DiscoveryModeSelectionViewModel>(discovery.CurrentPageViewModel).CustomPage();
@@ -100,6 +100,9 @@ namespace WifiSetupTool.Tests
             discovery.ChangeViewModel(new DiscoveryTypeSelectionViewModel(discovery));
 
             DiscoveryTypeSelectionViewModel type = Assert.IsType<DiscoveryTypeSelectionViewModel>(discovery.CurrentPageViewModel);
+            type.IPv4Checked = false;
+            Assert.False(type.NextPageCommand.CanExecute(null));
+            type.IPv4Checked = true;
             type.IPv6Checked = true;
             type.NextPage();
             Assert.Equal(LocalNetworkMode.All, mainVM.Parameters.LocalMode);

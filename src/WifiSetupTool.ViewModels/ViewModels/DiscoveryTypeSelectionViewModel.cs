@@ -37,7 +37,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             get
             {
                 return this.nextPageCommand ??
-                    (this.nextPageCommand = new RelayCommand(p => NextPage()));
+                    (this.nextPageCommand = new RelayCommand(p => NextPage(), p => ipv4Checked || ipv6Checked));
             }
         }
 

@@ -483,6 +483,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             Thread tConnectWiFi = new Thread(() =>
             {
                 ConnectWiFiAccessPoint();
+                System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Background);
                 System.Windows.Threading.Dispatcher.Run();
             });
             tConnectWiFi.SetApartmentState(ApartmentState.STA);

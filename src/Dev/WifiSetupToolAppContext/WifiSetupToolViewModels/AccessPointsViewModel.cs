@@ -308,7 +308,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             {
                 Thread tWifiConfig = new Thread(DiscoverWirelessNetworks);
                 tWifiConfig.Start();
-                NotBusy = true;
+                NotBusy = false;
             }
             else
             {

@@ -78,7 +78,7 @@ namespace Jalrovik.CSharp.Common.ViewModelHelpers
             {
                 Format = 0;
             }
-            return WEPKeyLengthChecker(s);
+            return IsMatchASCII(s) && WEPKeyLengthChecker(s);
         }
 
         public bool PresharedKeyValidator(string s)
@@ -95,7 +95,7 @@ namespace Jalrovik.CSharp.Common.ViewModelHelpers
             {
                 Format = 0;
             }
-            return PresharedKeyLengthChecker(s);
+            return IsMatchASCII(s) && PresharedKeyLengthChecker(s);
         }
 
         public InputValidators()

@@ -22,6 +22,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
         private Discoverer discoverer;
         private DeviceController deviceController;
         private int ctr = 0;
+        private DispatcherTimer dispatcherTimer;
 
         ListSortDirection sortDirection;
         Device previousSelectedDevice = null;
@@ -47,7 +48,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             Thread discoverThread = new Thread(Discover);
             discoverThread.Start();
 
-            DispatcherTimer dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
+            dispatcherTimer = new System.Windows.Threading.DispatcherTimer();
             dispatcherTimer.Tick += new EventHandler(dispatcherTimer_Tick);
             dispatcherTimer.Interval = new TimeSpan(0, 0, 0, 0, 50);
             dispatcherTimer.Start();
@@ -73,6 +74,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             previousSelectedDevice = mainVM.TargetDevice;
             ScreenReady = true;
             changingScreen = false;
+            dispatcherTimer.Start();
         }
 
         #endregion
@@ -236,6 +238,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             }
             mainVM.TargetDevice = TargetDevice;
             StopDiscovery();
+            dispatcherTimer.Stop();
             mainVM.HideLoadingScreen();
             mainVM.ChangeViewModel(new DeviceUserLoginViewModel(mainVM, TargetDevice, isEasy));
         }
@@ -244,6 +247,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
         {
             changingScreen = true;
             StopDiscovery();
+            dispatcherTimer.Stop();
             mainVM.GoBack();
         }
 
@@ -269,7 +273,10 @@ namespace Jalrovik.CSharp.Common.ViewModels
         }
         private void OnAgentFound(object sender, FoundEventArgs e)
         {
-            JalrovikDevices.Add(new Device(e.Model, e.IP, e.Hostname));
+            lock (JalrovikDevices)
+            {
+                JalrovikDevices.Add(new Device(e.Model, e.IP, e.Hostname));
+            }
         }
 
         bool noDeviceFoundFlag = false;
@@ -282,7 +289,10 @@ namespace Jalrovik.CSharp.Common.ViewModels
                 {
                     if (ctr < JalrovikDevices.Count)
                     {
-                        allWifiDevices.Add(JalrovikDevices[ctr++]);
+                        lock (JalrovikDevices)
+                        {
+                            allWifiDevices.Add(JalrovikDevices[ctr++]);
+                        }
                         UpdateDeviceList();
                     }
                 }

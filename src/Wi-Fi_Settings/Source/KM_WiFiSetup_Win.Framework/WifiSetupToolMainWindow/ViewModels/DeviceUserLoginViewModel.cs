@@ -152,6 +152,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
                 Thread processNextScreenThread = new Thread(new ThreadStart(() =>
                 {
                     this.ProcessNextScreen();
+                    System.Windows.Threading.Dispatcher.CurrentDispatcher.BeginInvokeShutdown(System.Windows.Threading.DispatcherPriority.Background);
                     System.Windows.Threading.Dispatcher.Run();
                 }));
                 processNextScreenThread.SetApartmentState(ApartmentState.STA);
