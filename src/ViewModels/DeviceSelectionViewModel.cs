@@ -377,8 +377,8 @@ namespace Jalrovik.CSharp.Common.ViewModels
 
                         Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                         {
-                            MessageDialog.ShowInfo(global::HelperClasses.Properties.Resources.INFO_NODEVICEDISCOVERED);
-                        }), new object[] { });
+                            MessageDialog.ShowInfo(Resources.INFO_NODEVICEDISCOVERED);
+                        }));
                     }
                 }
 

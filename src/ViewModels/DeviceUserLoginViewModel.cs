@@ -145,7 +145,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
         public void NextPage() 
         {
             if (Username == string.Empty) {
-                MessageDialog.ShowError(global::HelperClasses.Properties.Resources.ERR_USRPWEMPTY);
+                MessageDialog.ShowError(Resources.ERR_USRPWEMPTY);
             } else {
                 mainVM.ShowLoadingScreen();
 
@@ -190,8 +190,8 @@ namespace Jalrovik.CSharp.Common.ViewModels
                     mainVM.HideLoadingScreen();
                     Application.Current.Dispatcher.BeginInvoke(new Action(() =>
                     {
-                        MessageDialog.ShowError(global::HelperClasses.Properties.Resources.ERR_TURNONWIFI);
-                    }), new object[] { });
+                        MessageDialog.ShowError(Resources.ERR_TURNONWIFI);
+                    }));
                 }
             }
             else
@@ -206,18 +206,18 @@ namespace Jalrovik.CSharp.Common.ViewModels
         {
             Application.Current.Dispatcher.BeginInvoke(new Action(() =>
             {
-                string errorMsg = global::HelperClasses.Properties.Resources.ERR_LOGIN;
+                string errorMsg = Resources.ERR_LOGIN;
                 switch (loginResult)
                 {
                     case DeviceController.LoginResult.SUCCESSFUL:
                         errorMsg = string.Empty;
                         break;
                     case DeviceController.LoginResult.UNSUCCESSFUL_USER_NOT_ADMIN:
-                        errorMsg = global::HelperClasses.Properties.Resources.ERR_USER_NOT_ADMIN;
+                        errorMsg = Resources.ERR_USER_NOT_ADMIN;
                         break;
                     case DeviceController.LoginResult.FAILED:
                     default:
-                        errorMsg = global::HelperClasses.Properties.Resources.ERR_LOGIN;
+                        errorMsg = Resources.ERR_LOGIN;
                         break;
                 }
 
@@ -225,7 +225,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
                 {
                     MessageDialog.ShowError(errorMsg);
                 }
-            }), new object[] { });
+            }));
         }
 
         #endregion

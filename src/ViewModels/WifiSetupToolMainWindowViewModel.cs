@@ -232,7 +232,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
                         LoadingScreenShown = false;
                     }
                 }
-            }), new object[] { });
+            }));
         }
         #endregion SEAMLESS SCREEN METHODS
     }
