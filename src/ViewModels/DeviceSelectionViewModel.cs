@@ -345,15 +345,13 @@ namespace Jalrovik.CSharp.Common.ViewModels
         private void sortList_OnExecuting(Object parameter)
         {
             string column = (string)parameter;
-            System.Collections.IComparer comparer = null;
             wifiDevicesSource.SortDescriptions.Clear();
 
             if (column == "IP")
             {
                 Sort sorter = new Sort(sortDirection);
                 sorter.SetIsDevice();
-                comparer = sorter;
-                WifiDevicesSource.CustomSort = comparer;
+                WifiDevicesSource.CustomSort = sorter;
             }
             else
             {

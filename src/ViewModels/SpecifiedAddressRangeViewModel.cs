@@ -246,7 +246,6 @@ namespace Jalrovik.CSharp.Common.ViewModels
             // Get Sorting command parameter
             string sortPropertyName = (string)parameter;
 
-            IComparer customSorter = null;
             ipRangesSource.SortDescriptions.Clear();
 
             // Setup Sort object with current values
@@ -254,12 +253,9 @@ namespace Jalrovik.CSharp.Common.ViewModels
 
             // Start / End IP is a network segment that needs custom sorting
             srt.SetIsNetworkSegment(sortPropertyName == "StartingIP");
-            
-            // Make Sort object
-            customSorter = srt;
 
             // Apply sorting to the collection view
-            this.IPRangesSource.CustomSort = customSorter;
+            this.IPRangesSource.CustomSort = srt;
 
             // Reverse the direction for next click
             sortDirection = (sortDirection == ListSortDirection.Ascending) ?
@@ -388,8 +384,8 @@ namespace Jalrovik.CSharp.Common.ViewModels
                     // A value of the deviation multiplied by the power. E.g three octets: number * (256^2)
                     double size = deviation * Math.Pow(256, exp);
                     // Calculate an estimation of the hours it takes to scan the range
-                    double secs = Math.Round(size / 5 / 3600 / 1);
-                    if (secs >= 1)
+                    double hours = Math.Round(size / 5 / 3600);
+                    if (hours >= 1)
                         warn = true;
                     break;
                 }
