@@ -13,7 +13,7 @@ namespace Jalrovik.CSharp.Common.Models
         public Dot11CipherAlgorithm Encryption { get; set; }
         public int NetworkAuthIndex { get; set; }
         public int EncryptionIndex { get; set; }
-        public int WepEncrptionIndex { get; set; }
+        public int WepEncryptionIndex { get; set; }
         public string WEPKey { get; set; }
         public string PreSharedKey { get; set; }
     }

@@ -69,7 +69,7 @@ namespace Jalrovik.CSharp.Common.Services
                 { "ssid", ap.SSID },
                 { "security", ap.Security.ToString() },
                 { "encryption", ap.Encryption.ToString() },
-                { "wepindex", ap.WepEncrptionIndex.ToString() },
+                { "wepindex", ap.WepEncryptionIndex.ToString() },
                 { "wepkey", ap.WEPKey },
                 { "psk", ap.PreSharedKey }
             }, out body) == HttpStatusCode.OK;

@@ -10,7 +10,7 @@ namespace Jalrovik.CSharp.Common.ViewModelHelpers
         private int minLength = 8;
         private int maxLength = 63;
 
-        private static readonly Regex ASCIIChecker = new Regex(@"^[\x20-\x7Ey]*$");
+        private static readonly Regex ASCIIChecker = new Regex(@"^[\x20-\x7E]*$");
         private static readonly Regex HEXChecker = new Regex(@"^[A-Fa-f0-9]*$");
 
         public int Format { get; set; }

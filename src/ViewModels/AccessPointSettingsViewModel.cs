@@ -268,7 +268,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
             set
             {
                 wepindex = value;
-                selectedAccessPoint.WepEncrptionIndex = wepindex;
+                selectedAccessPoint.WepEncryptionIndex = wepindex;
                 OnPropertyChanged("WEPIndex");
             }
         }

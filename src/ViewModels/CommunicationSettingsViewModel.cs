@@ -241,7 +241,7 @@ namespace Jalrovik.CSharp.Common.ViewModels
 
         #region Password
         private string password = "";
-        private bool passworInvalid;
+        private bool passwordInvalid;
 
         public string Password
         {
@@ -270,11 +270,11 @@ namespace Jalrovik.CSharp.Common.ViewModels
         {
             get
             {
-                return passworInvalid;
+                return passwordInvalid;
             }
             set
             {
-                passworInvalid = value;
+                passwordInvalid = value;
                 OnPropertyChanged("PasswordInvalid");
             }
         }
